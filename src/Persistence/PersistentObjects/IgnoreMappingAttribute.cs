@@ -1,0 +1,9 @@
+using System;
+
+namespace ZenvaDor.Persistence.PersistentObjects
+{
+    public class IgnoreMappingAttribute : Attribute
+    {
+    }
+
+}

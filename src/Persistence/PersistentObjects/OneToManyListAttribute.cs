@@ -1,0 +1,8 @@
+using System;
+
+namespace ZenvaDor.Persistence.PersistentObjects
+{
+    public class OneToManyListAttribute : Attribute
+    {
+    }
+}
