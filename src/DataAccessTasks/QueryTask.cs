@@ -63,7 +63,7 @@ namespace ZenvaDor.DataAccessTasks
         
         public void OutterJoin(string tableName, string joinCondition)
         {
-            joins.Add(new JoinData("OUTTER", tableName, joinCondition));
+            joins.Add(new JoinData("FULL OUTER", tableName, joinCondition));
         }
         
         public void CrossJoin(string tableName, string joinCondition)
@@ -81,7 +81,7 @@ namespace ZenvaDor.DataAccessTasks
 
         public DataTable Execute()
         {
-            return ZenvaDor.DataAccessTasks.Performer.Run(this);
+            return Performer.Run(this);
         }
     }
 

@@ -27,6 +27,8 @@ namespace ZenvaDor.DataAccessTasks
             foreach (FieldData f in query.Fields.Values)
             {
                 script = script + " " + f.Name;
+                if (f.Alias != string.Empty)
+                    script += " AS " + f.Alias;
                 if (fieldcount < query.Fields.Count - 1)
                     script += " , ";
                 fieldcount++;

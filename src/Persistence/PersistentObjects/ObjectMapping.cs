@@ -207,9 +207,9 @@ namespace ZenvaDor.Persistence.PersistentObjects
         }
 
         /// <summary>
-        /// Primitive and string properties take the raw row value; a nested PersistentObject must
-        /// already be instantiated and loads itself from the stored key. Properties of any other
-        /// type, including nullable ones, are left untouched.
+        /// Primitive, nullable-of-those and string properties take the row value, DBNull as null; a
+        /// nested PersistentObject must already be instantiated and loads itself from the stored key.
+        /// Properties of any other type are left untouched.
         /// </summary>
         internal void SetPropertyValues(object obj, DataRow sourceRow)
         {
@@ -219,8 +219,9 @@ namespace ZenvaDor.Persistence.PersistentObjects
                 PropertyInfo property1 = type.GetProperty(property);
                 if (propertymappings.ContainsKey(property1.Name))
                 {
-                    if (property1.PropertyType.IsPrimitive || property1.PropertyType == typeof(string))
-                        property1.SetValue(obj, sourceRow[propertymappings[property].DatabaseField], null);
+                    Type propertyType = Nullable.GetUnderlyingType(property1.PropertyType) ?? property1.PropertyType;
+                    if (propertyType.IsPrimitive || propertyType == typeof(string))
+                        property1.SetValue(obj, sourceRow.IsNull(propertymappings[property].DatabaseField) ? null : sourceRow[propertymappings[property].DatabaseField], null);
                     if (property1.PropertyType.IsSubclassOf(typeof(PersistentObject)))
                     {
                         PersistentObject foraingObject = (PersistentObject)property1.GetValue(obj, null);

@@ -48,7 +48,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
 
         /// <summary>
         /// Every typemapping element in the file is registered, not only the requested type. A type
-        /// already cached makes Add throw, and a missing attribute throws NullReferenceException.
+        /// already cached is replaced, and a missing attribute throws NullReferenceException.
         /// </summary>
         private static void LoadMappingFromFile(string fileName)
         {
@@ -92,7 +92,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
 
                 // The assembly is loaded from the application base directory, and GetType returns
                 // null if the name is not found there.
-                mappings.Add(Assembly.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName)).GetType(typeName), map);
+                AddMappingForType(Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName)).GetType(typeName), map);
                 
             }
         }

@@ -26,7 +26,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
                     child.SaveOnTransaction(trans, saveSubobjects);
 
             Dictionary<string, object> foraingkeys = typemapping.GetForaignKeyFalues(this);
-            InsertTask task = new InsertTask(ReflectionUtility.GetTargetTable(this));
+            InsertTask task = new InsertTask(typemapping.TargetTable);
             foreach (string fieldname in foraingkeys.Keys)
                 task.Set(fieldname, foraingkeys[fieldname]);
 
@@ -56,7 +56,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
                 
 
             Dictionary<string, object> foraingkeys = typemapping.GetForaignKeyFalues(this);
-            UpdateTask task = new UpdateTask(ReflectionUtility.GetTargetTable(this));
+            UpdateTask task = new UpdateTask(typemapping.TargetTable);
             foreach (string fieldname in foraingkeys.Keys)
                 task.Set(fieldname, foraingkeys[fieldname]);
 
@@ -64,7 +64,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
             Dictionary<string, object> values = typemapping.GetFieldValues(this);
             task.CurrentTransaction = trans;
             foreach (string fieldname in values.Keys)
-                if (values[fieldname].GetType().IsPrimitive || values[fieldname]  is string)
+                if (values[fieldname] == null || values[fieldname].GetType().IsPrimitive || values[fieldname]  is string)
                     task.Set(fieldname, values[fieldname]);
             
             task.Where(typemapping.GetPrimaryKeysFilter(this));
@@ -118,7 +118,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
         public void Load(object identifier)
         {
             Dictionary<string, object> values = ReflectionUtility.GetValueMappings(this);
-            QueryTask qry = new QueryTask(ReflectionUtility.GetTargetTable(this));
+            QueryTask qry = new QueryTask(PersistenceCatalog.GetTypeMapping(this.GetType()).TargetTable);
             qry.Where(ReflectionUtility.GetPrimaryKeyField(this) + " = " + qry.Performer.FormatValue(identifier));
             DataTable result = qry.Execute();
             if (result.Rows.Count == 0)

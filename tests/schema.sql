@@ -1,0 +1,8 @@
+CREATE TABLE Category (Id INTEGER PRIMARY KEY, Name NVARCHAR(50));
+CREATE TABLE Product (Id INTEGER PRIMARY KEY, Name NVARCHAR(50), CategoryId INT);
+INSERT INTO Category (Name) VALUES ('Books'), ('Games'), ('Music');
+INSERT INTO Product (Name, CategoryId) VALUES ('Dune', 1), ('Go', 2), ('Orphan', 9);
+CREATE TABLE Item (Id INTEGER PRIMARY KEY, Name NVARCHAR(50), Amount INT, Active BIT);
+CREATE TABLE Customer (Id INTEGER PRIMARY KEY, Name NVARCHAR(50), Email NVARCHAR(100), Visits INT);
+CREATE TABLE Orders (Id INTEGER PRIMARY KEY, CustomerId INT, Total FLOAT);
+CREATE TABLE NoteTable (Id INTEGER PRIMARY KEY, NoteText NVARCHAR(100));
