@@ -123,7 +123,7 @@ namespace Example
 
             Order order = new Order { Customer = new Customer { Name = "Grace", Email = "grace@example.org" }, Total = 42.5 };
             order.Save();
-            Console.WriteLine("Saved order " + order.Id + " for customer " + order.Customer.Id + " saved before it");
+            Console.WriteLine("Saved order " + order.Id + " after its customer " + order.Customer.Name + ", stored with id " + order.Customer.Id);
 
             ada.Email = "ada@example.org";
             ada.Save();
