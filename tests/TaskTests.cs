@@ -123,8 +123,9 @@ namespace ZenvaDor.Persistence.Tests
             update.Set("Active", false);
             update.Where("Name = 'update-a'");
             update.Execute();
-            Assert.Equal(2, Query("Item", "Name = 'update-a'").Rows[0]["Amount"]);
-            Assert.Equal(false, Query("Item", "Name = 'update-a'").Rows[0]["Active"]);
+            DataRow updated = Query("Item", "Name = 'update-a'").Rows[0];
+            Assert.Equal(2, updated["Amount"]);
+            Assert.Equal(false, updated["Active"]);
             Assert.Equal(1, Query("Item", "Name = 'update-b'").Rows[0]["Amount"]);
         }
 

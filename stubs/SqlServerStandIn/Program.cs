@@ -82,8 +82,13 @@ namespace SqlServerStandIn
                         Reply reply = new Reply();
                         if (type == 0x12) reply.PreLogin();
                         else if (type == 0x10) reply.LoginAck();
-                        else if (type == 0x01) RunBatch(db, Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0)), reply);
-                        else if (type == 0x0E) RunTransactionRequest(db, BitConverter.ToUInt16(message, BitConverter.ToInt32(message, 0)), ref transaction, reply);
+                        else if (type == 0x01 || type == 0x0E)
+                        {
+                            // Both start with ALL_HEADERS, whose first four bytes are its total length
+                            int headers = BitConverter.ToInt32(message, 0);
+                            if (type == 0x01) RunBatch(db, Encoding.Unicode.GetString(message, headers, message.Length - headers), reply);
+                            else RunTransactionRequest(db, BitConverter.ToUInt16(message, headers), ref transaction, reply);
+                        }
                         Send(stream, reply.ToArray());
                     }
                 }
