@@ -102,6 +102,8 @@ namespace ZenvaDor.Persistence.Tests
             order.Save();
             Assert.Equal("Grace", Row("Customer", order.Customer.Id)["Name"]);
             Assert.Equal(order.Customer.Id, Row("Orders", order.Id)["CustomerId"]);
+            order.Save();
+            Assert.Single(Query("Customer", "Name = 'Grace'").Rows);
 
             Order loaded = new Order();
             loaded.Load(order.Id);

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Xunit;
@@ -37,6 +38,17 @@ namespace ZenvaDor.Persistence.Tests
             Assert.Equal("0", builder.FormatValue(false));
             Assert.Equal(" NULL ", builder.FormatValue(null));
             Assert.Equal("42", builder.FormatValue(42));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("9.5", builder.FormatValue(9.5));
+                Assert.Equal("'2026-03-04T05:06:07.000'", builder.FormatValue(new DateTime(2026, 3, 4, 5, 6, 7)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             InsertTask insert = new InsertTask("Item");
             insert.Set("Name", "it's");
@@ -54,6 +66,7 @@ namespace ZenvaDor.Persistence.Tests
 
             SettingsBase settings = (SettingsBase)typeof(BaseTask).Assembly.GetType("ZenvaDor.Persistence.Properties.Settings").GetProperty("Default").GetValue(null);
             FieldInfo loaded = typeof(BaseTask).GetField("loadedperformer", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.DoesNotContain("Password", (string)settings.Properties["ConnectionString"].DefaultValue);
             object providerclass = settings["ProviderClass"];
             settings["ProviderClass"] = typeof(ScriptBuilder).FullName;
             loaded.SetValue(null, null);
@@ -101,6 +114,9 @@ namespace ZenvaDor.Persistence.Tests
             Assert.Equal(3, count(query => query.RightJoin("Category", "Category.Id = Product.CategoryId")));
             Assert.Equal(4, count(query => query.OutterJoin("Category", "Category.Id = Product.CategoryId")));
             Assert.Equal(9, count(query => query.CrossJoin("Category", "1 = 1")));
+            QueryTask cross = new QueryTask("Product");
+            cross.CrossJoin("Category", "1 = 1");
+            Assert.EndsWith("FROM Product CROSS JOIN Category", new ScriptBuilder().GetScript(cross));
         }
 
         [Fact]

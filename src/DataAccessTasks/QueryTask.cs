@@ -66,6 +66,9 @@ namespace ZenvaDor.DataAccessTasks
             joins.Add(new JoinData("FULL OUTER", tableName, joinCondition));
         }
         
+        /// <summary>
+        /// A cross join takes no ON clause, so the condition is not written.
+        /// </summary>
         public void CrossJoin(string tableName, string joinCondition)
         {
             joins.Add(new JoinData("CROSS", tableName, joinCondition));

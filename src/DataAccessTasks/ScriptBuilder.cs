@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ZenvaDor.DataAccessTasks
 {
@@ -7,7 +8,7 @@ namespace ZenvaDor.DataAccessTasks
         public virtual string FormatValue(object obj)
         {
             if (obj is string) return "'" + obj.ToString().Replace("'", "''") + "'";
-            if (obj is DateTime) return "'" + obj.ToString() + "'";
+            if (obj is DateTime) return "'" + ((DateTime)obj).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
             if (obj is Guid) return "'" + obj.ToString() + "'";
             if (obj is bool) return ((bool)obj == true ? "1" : "0");
             if (obj == null) return " NULL ";            
@@ -15,7 +16,7 @@ namespace ZenvaDor.DataAccessTasks
             if (obj is sbyte || obj is byte || obj is short || obj is ushort ||
                 obj is int || obj is uint || obj is long || obj is ulong ||
                 obj is float || obj is double || obj is decimal)
-                return obj.ToString();
+                return Convert.ToString(obj, CultureInfo.InvariantCulture);
             return "'" + obj.ToString().Replace("'", "''") + "'";
         }
 
@@ -36,7 +37,7 @@ namespace ZenvaDor.DataAccessTasks
             
             script = script + " FROM " + query.BaseTable ;
             foreach (JoinData join in query.Joins)
-                script += " " + join.JoinType + " JOIN " + join.TargetTable + " ON " + join.Condition;
+                script += " " + join.JoinType + " JOIN " + join.TargetTable + (join.JoinType == "CROSS" ? "" : " ON " + join.Condition);
             
             if(query.Condition != string.Empty)
                 script = script + " WHERE " + query.Condition;

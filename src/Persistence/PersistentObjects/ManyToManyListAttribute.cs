@@ -11,7 +11,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
             rightkeyfield = rightKey;
         }
 
-        private string MiddleTable { get { return middletable; } set { middletable = value; } }
+        public string MiddleTable { get { return middletable; } set { middletable = value; } }
         public string LeftKeyField { get { return leftkeyfield; } set { leftkeyfield = value; } }
         public string RightKeyField { get { return rightkeyfield; } set { rightkeyfield = value; } }
 

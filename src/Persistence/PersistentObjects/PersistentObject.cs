@@ -38,7 +38,8 @@ namespace ZenvaDor.Persistence.PersistentObjects
 
 
             task.Execute();
-            typemapping.SetPrimaryKeyValue(this, task.ScopeIdentity);           
+            typemapping.SetPrimaryKeyValue(this, task.ScopeIdentity);
+            created = true;
         }
         public void CheckData()
         {
@@ -138,9 +139,16 @@ namespace ZenvaDor.Persistence.PersistentObjects
         {
             QueryTask dummy = new QueryTask("");
             PerformerTransaction trans = dummy.Performer.CreateTransaction();
-
-            DeleteOnTransaction(trans, deleteSubobjects);
-            trans.Commit();
+            try
+            {
+                DeleteOnTransaction(trans, deleteSubobjects);
+                trans.Commit();
+            }
+            catch
+            {
+                trans.Rollback();
+                throw;
+            }
         }
         private bool created = false;
     }

@@ -59,7 +59,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
             foreach (PropertyInfo pi in properies)
             {
                 MapToAttribute[] attribs = (MapToAttribute[])pi.GetCustomAttributes(typeof(MapToAttribute), true);
-                if (attribs.Length > 0)
+                if (attribs.Length > 0 && MarkedAsIgnoreMapping(pi) == false)
                 {
                     MapToAttribute attrib = attribs[0];
                     info.Add(attrib.DBReference, pi.GetValue(obj, null));
@@ -78,6 +78,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
         {
             Type objtype = obj.GetType();
             MapToAttribute[] attribs = (MapToAttribute[])objtype.GetCustomAttributes(typeof(MapToAttribute), true);
+            if (attribs.Length == 0) return objtype.Name;
             MapToAttribute attrib = attribs[0];
             return attrib.DBReference;
 

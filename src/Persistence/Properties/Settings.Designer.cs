@@ -31,8 +31,8 @@ namespace ZenvaDor.Persistence.Properties {
             }
         }
         
-        [global::System.Configuration.DefaultSettingValueAttribute("Current Language=us_english;Initial Catalog=BASEPRUEBA;Data Source=dbserver.example;User ID=" +
-            "sa;Password=<password>;")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Current Language=us_english;Initial Catalog=BASEPRUEBA;Data Source=dbserver.example;Integrated" +
+            " Security=True;")]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public string ConnectionString {
