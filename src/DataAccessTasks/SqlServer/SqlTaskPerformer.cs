@@ -31,7 +31,7 @@ namespace ZenvaDor.DataAccessTasks.SqlServer
             string scripttext = ScriptBuilder.GetScript(task);
             SqlCommand cmd = null;
             if (task.CurrentTransaction != null)
-                cmd = new SqlCommand(scripttext, currentconnection, (task.CurrentTransaction as SqlPerformerTransaction).SqlTransaction as SqlTransaction);
+                cmd = new SqlCommand(scripttext, currentconnection, (task.CurrentTransaction as SqlPerformerTransaction).SqlTransaction);
             else
                 cmd = new SqlCommand(scripttext, currentconnection);
             cmd.ExecuteNonQuery();
@@ -43,7 +43,7 @@ namespace ZenvaDor.DataAccessTasks.SqlServer
             string scripttext = ScriptBuilder.GetScript(task);
             SqlCommand cmd = null;
             if (task.CurrentTransaction != null)
-                cmd = new SqlCommand(scripttext, currentconnection, (task.CurrentTransaction as SqlPerformerTransaction).SqlTransaction as SqlTransaction);
+                cmd = new SqlCommand(scripttext, currentconnection, (task.CurrentTransaction as SqlPerformerTransaction).SqlTransaction);
             else
                 cmd = new SqlCommand(scripttext, currentconnection);
             cmd.ExecuteNonQuery();
@@ -55,7 +55,7 @@ namespace ZenvaDor.DataAccessTasks.SqlServer
             string scripttext = ScriptBuilder.GetScript(task) + " SELECT SCOPE_IDENTITY() ";
             SqlCommand cmd = null;
             if (task.CurrentTransaction != null)
-                cmd = new SqlCommand(scripttext, currentconnection, (task.CurrentTransaction as SqlPerformerTransaction).SqlTransaction as SqlTransaction);
+                cmd = new SqlCommand(scripttext, currentconnection, (task.CurrentTransaction as SqlPerformerTransaction).SqlTransaction);
             else
                 cmd = new SqlCommand(scripttext, currentconnection);
             object scope = cmd.ExecuteScalar();

@@ -70,7 +70,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
                         info.Add(pi.Name, pi.GetValue(obj, null));
                 }
             }
-            return info; ;
+            return info;
         }
 
 
@@ -114,7 +114,6 @@ namespace ZenvaDor.Persistence.PersistentObjects
                 PrimaryKeyAttribute[] attribs = (PrimaryKeyAttribute[])pi.GetCustomAttributes(typeof(PrimaryKeyAttribute), true);
                 if (attribs.Length > 0) 
                 {
-                    PrimaryKeyAttribute attrib = attribs[0];
                     return GetDBField(pi);
                 }
             }
