@@ -148,10 +148,10 @@ namespace ZenvaDor.Persistence.PersistentObjects
             Type type = obj.GetType();
             foreach (string property in propertymappings.Keys)
             {
-                PropertyInfo property1 = type.GetProperty(property);
-                if (propertymappings.ContainsKey(property1.Name))
+                PropertyInfo propertyInfo = type.GetProperty(property);
+                if (propertymappings.ContainsKey(propertyInfo.Name))
                     if (propertymappings[property].IsPrimaryKey)
-                        return property1.GetValue(obj, null);
+                        return propertyInfo.GetValue(obj, null);
             }
 
             throw new Exception("Not primary key defined for type " + obj.GetType().ToString());
@@ -172,7 +172,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
             return retList;
         }
 
-        internal Dictionary<string, object> GetForaignKeyFalues(object obj)
+        internal Dictionary<string, object> GetForaignKeyValues(object obj)
         {
             Dictionary<string, object> retFks = new Dictionary<string, object>();
 
@@ -216,15 +216,15 @@ namespace ZenvaDor.Persistence.PersistentObjects
             foreach (string property in propertymappings.Keys)
             {
                 Type type = obj.GetType();
-                PropertyInfo property1 = type.GetProperty(property);
-                if (propertymappings.ContainsKey(property1.Name))
+                PropertyInfo propertyInfo = type.GetProperty(property);
+                if (propertymappings.ContainsKey(propertyInfo.Name))
                 {
-                    Type propertyType = Nullable.GetUnderlyingType(property1.PropertyType) ?? property1.PropertyType;
+                    Type propertyType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
                     if (propertyType.IsPrimitive || propertyType == typeof(string))
-                        property1.SetValue(obj, sourceRow.IsNull(propertymappings[property].DatabaseField) ? null : sourceRow[propertymappings[property].DatabaseField], null);
-                    if (property1.PropertyType.IsSubclassOf(typeof(PersistentObject)))
+                        propertyInfo.SetValue(obj, sourceRow.IsNull(propertymappings[property].DatabaseField) ? null : sourceRow[propertymappings[property].DatabaseField], null);
+                    if (propertyInfo.PropertyType.IsSubclassOf(typeof(PersistentObject)))
                     {
-                        PersistentObject foraingObject = (PersistentObject)property1.GetValue(obj, null);
+                        PersistentObject foraingObject = (PersistentObject)propertyInfo.GetValue(obj, null);
                         foraingObject.Load(sourceRow[propertymappings[property].DatabaseField]);
                     }
                 }
@@ -241,11 +241,11 @@ namespace ZenvaDor.Persistence.PersistentObjects
             Type type = obj.GetType();
             foreach (string property in propertymappings.Keys)
             {
-                PropertyInfo property1 = type.GetProperty(property);
-                if (propertymappings.ContainsKey(property1.Name))
+                PropertyInfo propertyInfo = type.GetProperty(property);
+                if (propertymappings.ContainsKey(propertyInfo.Name))
                 {
                     if (propertymappings[property].IsPrimaryKey)
-                        property1.SetValue(obj, Convert.ToInt32(pkValue), null);
+                        propertyInfo.SetValue(obj, Convert.ToInt32(pkValue), null);
                 }
             }
         }

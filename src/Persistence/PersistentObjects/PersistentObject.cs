@@ -25,7 +25,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
                 foreach (PersistentObject child in childrennotified)
                     child.SaveOnTransaction(trans, saveSubobjects);
 
-            Dictionary<string, object> foraingkeys = typemapping.GetForaignKeyFalues(this);
+            Dictionary<string, object> foraingkeys = typemapping.GetForaignKeyValues(this);
             InsertTask task = new InsertTask(typemapping.TargetTable);
             foreach (string fieldname in foraingkeys.Keys)
                 task.Set(fieldname, foraingkeys[fieldname]);
@@ -56,7 +56,7 @@ namespace ZenvaDor.Persistence.PersistentObjects
                     child.SaveOnTransaction(trans, saveSubobjects);
                 
 
-            Dictionary<string, object> foraingkeys = typemapping.GetForaignKeyFalues(this);
+            Dictionary<string, object> foraingkeys = typemapping.GetForaignKeyValues(this);
             UpdateTask task = new UpdateTask(typemapping.TargetTable);
             foreach (string fieldname in foraingkeys.Keys)
                 task.Set(fieldname, foraingkeys[fieldname]);
