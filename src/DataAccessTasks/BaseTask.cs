@@ -54,8 +54,8 @@ namespace ZenvaDor.DataAccessTasks
         private DataTaskPerformer GetDefaultPerformer()
         {
             if (loadedperformer != null) return loadedperformer;
-            System.Runtime.Remoting.ObjectHandle taskhanlder = Activator.CreateInstance(Settings.Default.ProviderAssembly, Settings.Default.ProviderClass);
-            object performer = taskhanlder.Unwrap();
+            System.Runtime.Remoting.ObjectHandle performerhandle = Activator.CreateInstance(Settings.Default.ProviderAssembly, Settings.Default.ProviderClass);
+            object performer = performerhandle.Unwrap();
             if (performer == null) throw new Exception("Assembly not found!");
             if ((performer is DataTaskPerformer) == false) throw new Exception("Data type on setting file is not a data task performer");
             loadedperformer = performer as DataTaskPerformer;

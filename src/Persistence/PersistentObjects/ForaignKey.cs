@@ -20,8 +20,8 @@ namespace ZenvaDor.Persistence.PersistentObjects
         {
             foreach (string field in keyFields)
             {
-                string[] fkDebug = field.Split(':');
-                foraignkeys.Add(fkDebug[0], fkDebug[1]);
+                string[] keyPair = field.Split(':');
+                foraignkeys.Add(keyPair[0], keyPair[1]);
             }
             
         }
